@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brilator.KMS.Types.Arrange;
-using Brilator.KMS.Types.Rules;
 using Brilator.KMS.Domain;
-using Brilator.KMS.Types.Common;
 
 namespace Brilator.KMS.Business.ProcData
 {

@@ -1,6 +1,5 @@
 using System;
 using Brilator.KMS.Types.Rules;
-using Brilator.KMS.Types.DotNetExtensions;
 using Brilator.KMS.Domain;
 
 namespace Brilator.KMS.Business.ProcData

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Brilator.KMS.Domain;
 using Brilator.KMS.Types.Arrange;
-using Brilator.KMS.DAO;
 using Brilator.KMS.Types;
 using Brilator.KMS.Utils;
 using Brilator.KMS.Types.Rules;
@@ -40,7 +39,7 @@ namespace Brilator.KMS.Business.ProcData
                 case PERIOD_UNIT.ByDay:
                     {
                         //按天循环
-                        shiftOrder = CaculateCommonMethod.getRegularOrder_UnitDay(this.CurDate, arrShift, this.ProcData.ruleInfo);
+                        shiftOrder = CaculateCommonMethod.getRegularOrder_UnitDay(this.CurDate, arrShift, ProcData.ruleInfo);
                         break;
                     }
                 case PERIOD_UNIT.ByWeek:
@@ -103,7 +102,7 @@ namespace Brilator.KMS.Business.ProcData
         {
             DateTime begin = period.PeriodBegin;
             DateTime end = period.PeriodEnd;
-            if (this.ProcData.ruleInfo.listShiftRuleInfo[0].SpanZero == SPANMIDNIGHT.NODIVIDE
+            if (ProcData.ruleInfo.listShiftRuleInfo[0].SpanZero == SPANMIDNIGHT.NODIVIDE
                                 || end.TimeOfDay.Equals(TimeSpan.Parse("00:00:00")))
             {
                 period.PeriodBegin = this.CurDate.Date + period.PeriodBegin.TimeOfDay;
@@ -473,9 +472,9 @@ namespace Brilator.KMS.Business.ProcData
             }
             else if ((beginState == FINDINGCARDTYPE.NOTFOUND) && ( periodWork.BeginChkStatus > 0 ))
             {
-                if (this.ProcData.ruleInfo.listBasicInfo[ 0 ].MissSignInState == MISSSIGNIN.LATE)
-                    beginSpanMins = this.ProcData.ruleInfo.listBasicInfo[ 0 ].LateForMissSignIn;
-                else if (this.ProcData.ruleInfo.listBasicInfo[ 0 ].MissSignInState == MISSSIGNIN.Ignore)// 规则中未签到为忽略状态时的处理
+                if (ProcData.ruleInfo.listBasicInfo[ 0 ].MissSignInState == MISSSIGNIN.LATE)
+                    beginSpanMins = ProcData.ruleInfo.listBasicInfo[ 0 ].LateForMissSignIn;
+                else if (ProcData.ruleInfo.listBasicInfo[ 0 ].MissSignInState == MISSSIGNIN.Ignore)// 规则中未签到为忽略状态时的处理
                     isBeyondPowerOfRule = true;
             }
 
@@ -486,9 +485,9 @@ namespace Brilator.KMS.Business.ProcData
             }
             else if ((endState == FINDINGCARDTYPE.NOTFOUND) && ( periodWork.EndChkStatus > 0 ))
             {
-                if (this.ProcData.ruleInfo.listBasicInfo[ 0 ].MissSignOutState == MISSSIGNOUT.EARLY)
-                    endSpanMins = this.ProcData.ruleInfo.listBasicInfo[ 0 ].LeaveEarlyForMissSignOut;
-                else if (this.ProcData.ruleInfo.listBasicInfo[ 0 ].MissSignInState == MISSSIGNIN.Ignore)// 规则中未签退为忽略状态时的处理
+                if (ProcData.ruleInfo.listBasicInfo[ 0 ].MissSignOutState == MISSSIGNOUT.EARLY)
+                    endSpanMins = ProcData.ruleInfo.listBasicInfo[ 0 ].LeaveEarlyForMissSignOut;
+                else if (ProcData.ruleInfo.listBasicInfo[ 0 ].MissSignInState == MISSSIGNIN.Ignore)// 规则中未签退为忽略状态时的处理
                     isBeyondPowerOfRule = true;
             }
             if (isBeyondPowerOfRule)
@@ -974,11 +973,11 @@ namespace Brilator.KMS.Business.ProcData
             prdResult.NewPrdLen = ( short ) ( prdResult.NewEndTime - prdResult.NewBeginTime ).TotalMinutes;
             prdResult.WorkTimeLen = prdResult.NewPrdLen;
 
-            if (this.ProcData.ruleInfo.IsFesta(this.CurDate))
+            if (ProcData.ruleInfo.IsFesta(this.CurDate))
             {
                 ( prdResult.Period as PeriodWork ).OverType = OVER_TYPE.Festival;
             }
-            else if (this.ProcData.ruleInfo.IsWeekend(this.CurDate))
+            else if (ProcData.ruleInfo.IsWeekend(this.CurDate))
             {
                 ( prdResult.Period as PeriodWork ).OverType = OVER_TYPE.Weekend;
             }

@@ -2,20 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brilator.KMS.Remoting.Remoting;
-using Brilator.KMS.Common;
 using Brilator.KMS.DAO;
 using Brilator.KMS.Types;
 using Brilator.KMS.Domain;
 using Brilator.KMS.Types.Rules;
-using Brilator.KMS.Types.FWCore;
 using Brilator.KMS.Remoting;
-using Brilator.KMS.Domain.Archives;
 using System.Threading;
 using System.ComponentModel;
 using Brilator.KMS.DAO.DBAccess;
 using Brilator.KMS.Types.Arrange;
-using Brilator.KMS.DAO.Common;
-using Brilator.KMS.Business.OffLineDataProcess;
 
 namespace Brilator.KMS.Business.ProcData
 {
