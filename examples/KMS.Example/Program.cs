@@ -34,7 +34,7 @@ while ((progress = ProcData.GetProgressMessage(macString, null)) != null)
         shown = progress[2].ToString();
         Console.WriteLine(shown);
     }
-    Thread.Sleep(20);
+    Thread.Sleep(1);
 }
 // the run's clean-up goes on after its progress is gone: wait until it has set the lock flag back
 DaoManager.daoDriver.GetVersionDao(out IversionDao versionDao, DaoManager.GetExecuteSql());

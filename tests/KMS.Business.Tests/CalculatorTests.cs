@@ -69,11 +69,11 @@ namespace KMS.Business.Tests
         public void SumPairsCardsAtLeastMinSpanApart()
         {
             string[] cards = { "08:00", "08:10", "12:00", "13:00", "13:05", "18:00" };
-            Assert.Equal(new[] { "1-6" }, sumPairs(LOGPATTERN.SINGLEDOUBLE, cards));
-            Assert.Equal(new[] { "1-3", "4-6" }, sumPairs(LOGPATTERN.TWOTWO, cards));
+            Assert.Equal(new[] { "1-6" }, SumPairs(LOGPATTERN.SINGLEDOUBLE, cards));
+            Assert.Equal(new[] { "1-3", "4-6" }, SumPairs(LOGPATTERN.TWOTWO, cards));
         }
 
-        private static IEnumerable<string> sumPairs(LOGPATTERN logPattern, string[] cards)
+        private static IEnumerable<string> SumPairs(LOGPATTERN logPattern, string[] cards)
         {
             ShiftResult result = Assert.Single(Run(new ProcSum(), Employee(new ShiftInfoSum { LogPattern = logPattern }, cards)));
             return result.WorkPeriods.Cast<PeriodResultSum>().Select(p => p.BeginRcd.RcdID + "-" + p.EndRcd.RcdID);

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Brilator.KMS.Business.ProcData;
 using Brilator.KMS.DAO;
+using Brilator.KMS.Types.Arrange;
 using Microsoft.Data.Sqlite;
 using Xunit;
 
@@ -35,8 +36,8 @@ namespace KMS.Business.Tests
         public void BranchRunStoresTheResultsOfEachShiftKind()
         {
             Assert.Equal(0, ProcData.ProcBrch(1, false, "", new DateTime(2026, 11, 30), new DateTime(2026, 12, 6),
-                out Dictionary<long, List<Brilator.KMS.Types.Arrange.RcdRet>> rcdLists, null, null, Mac));
-            waitForRun();
+                out Dictionary<long, List<RcdRet>> rcdLists, null, null, Mac));
+            WaitForRun();
             Assert.Equal(new long[] { 1, 2, 3, 4 }, rcdLists.Keys);
             Assert.Equal("28", Query("SELECT COUNT(*) FROM shift_result")[0]);
             // normal: 10 minutes late; the stored overtime; the festival; the leave until 11:00
@@ -61,7 +62,7 @@ namespace KMS.Business.Tests
             Assert.Equal(0, ProcData.ProcBrch(3, false, "", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), out _, null, null, Mac));
             ProcData.Cancel_ProcBrch(Mac);
             Assert.Null(ProcData.GetProgressMessage(Mac, null));
-            waitForRun();
+            WaitForRun();
             Assert.True(int.Parse(Query("SELECT COUNT(*) FROM shift_result")[0]) < 500 * 365);
         }
 
@@ -75,7 +76,7 @@ namespace KMS.Business.Tests
         }
 
         /// <summary>until the progress is gone and the run's clean-up has set the lock flag back</summary>
-        private void waitForRun()
+        private void WaitForRun()
         {
             for (int i = 0; ProcData.GetProgressMessage(Mac, null) != null || Query("SELECT lock_status FROM version")[0] != "0"; i++)
             {
