@@ -84,7 +84,7 @@ CREATE TABLE work_period (
 );
 
 -- span_zero: 0 periods are not split at midnight, 1 they are; miss_sign_in_state: 0 late, 1 ignore;
--- miss_sign_out_state: 0 early
+-- miss_sign_out_state: 0 early, 1 ignore
 CREATE TABLE att_rule (
     id INTEGER PRIMARY KEY,
     span_zero INTEGER NOT NULL DEFAULT 0,
@@ -130,7 +130,7 @@ CREATE TABLE result_period (
     period_no INTEGER NOT NULL,
     begin_time TEXT,
     end_time TEXT,
-    begin_rcd_id INTEGER,                  -- 0: no card
+    begin_rcd_id INTEGER,                  -- 0 or NULL: no card
     end_rcd_id INTEGER,
     work_time_len INTEGER,
     lack_time_len INTEGER,

@@ -60,6 +60,7 @@ namespace Brilator.KMS.Types.Rules
     public enum MISSSIGNOUT
     {
         EARLY,
+        Ignore,
     }
 
     /// <summary>累计班的刷卡模式</summary>

@@ -40,6 +40,7 @@ namespace KMS.Business.Tests
             Assert.Equal(530, result.WorkTime);
             Assert.Equal(10, result.LackTime);
             Assert.Equal(new long[] { 1, 2 }, new[] { period.BeginRcd.RcdID, period.EndRcd.RcdID });
+            Assert.Equal((2, 0), (result.SignNumber, result.LoseSignNumber));
         }
 
         [Fact]
@@ -96,11 +97,19 @@ namespace KMS.Business.Tests
         }
 
         [Fact]
-        public void MissingSignInCountsAsLateOrLosesThePeriodByTheRule()
+        public void MissingCardCountsAsLateOrLosesThePeriodByItsRule()
         {
-            PeriodResultWork late = (PeriodResultWork)Run(new ProcNormal(), Employee(Normal("09:00", "18:00"), "18:05"))[0].WorkPeriods[0];
+            ShiftResultNormal result = (ShiftResultNormal)Run(new ProcNormal(), Employee(Normal("09:00", "18:00"), "18:05"))[0];
+            PeriodResultWork late = (PeriodResultWork)result.WorkPeriods[0];
             Assert.Equal(30, late.LateTimeLen);
             Assert.Equal(510, late.WorkTimeLen);
+            Assert.Equal((1, 1), (result.SignNumber, result.LoseSignNumber));
+
+            // the sign-out rule, not the sign-in rule, decides a missing sign-out
+            ProcData.ruleInfo.listBasicInfo[0].MissSignOutState = MISSSIGNOUT.Ignore;
+            PeriodResultWork noSignOut = (PeriodResultWork)Run(new ProcNormal(), Employee(Normal("09:00", "18:00"), "08:55"))[0].WorkPeriods[0];
+            Assert.Equal(0, noSignOut.WorkTimeLen);
+            Assert.Equal(540, noSignOut.LackTimeLen);
 
             ProcData.ruleInfo.listBasicInfo[0].MissSignInState = MISSSIGNIN.Ignore;
             PeriodResultWork ignored = (PeriodResultWork)Run(new ProcNormal(), Employee(Normal("09:00", "18:00"), "18:05"))[0].WorkPeriods[0];
@@ -129,13 +138,15 @@ namespace KMS.Business.Tests
             ShiftInfo shift = Normal("09:00", "18:00");
             shift.IsAutoOvertime = true;
             shift.DelayTime = 30;
-            ShiftResult result = Assert.Single(Run(new ProcNormal(), Employee(shift, "08:55", "18:02", "20:10")));
+            ShiftResult result = Assert.Single(Run(new ProcNormal(), Employee(shift, "08:55", "18:02", "19:00", "20:10")));
             Assert.Equal(2, result.WorkPeriods.Count);
             PeriodResultWork overtime = (PeriodResultWork)result.WorkPeriods[1];
             Assert.Equal(Day.AddHours(18.5), overtime.NewBeginTime);
             Assert.Equal(Day.AddMinutes(20 * 60 + 10), overtime.NewEndTime);
             Assert.Equal(100, overtime.WorkTimeLen);
-            Assert.Equal(3, overtime.EndRcd.RcdID);
+            Assert.Equal(4, overtime.EndRcd.RcdID);
+            // the earlier card does not overwrite the overtime that is stored
+            Assert.Equal((Day.AddMinutes(20 * 60 + 10), (short)100), (overtime.Period.PeriodEnd, overtime.Period.PeriodLen));
             Assert.Equal(OVER_TYPE.Workday, ((PeriodWork)overtime.Period).OverType);
         }
 

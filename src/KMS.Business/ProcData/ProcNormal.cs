@@ -436,27 +436,15 @@ namespace Brilator.KMS.Business.ProcData
 
         private void saveCardsToPeriod(RcdRet beginRcd, RcdRet endRcd, PeriodResultWork periodWork)
         {
+            periodWork.BeginRcd = beginRcd;
             if (beginRcd != null)
             {
-                periodWork.BeginRcd = beginRcd;
-                ( this.ShiftResult as ShiftResultNormal ).SignNumber++;
-
                 this.ShiftResult.UsedRcdID.Add(beginRcd.RcdID);
             }
-            else
-            {
-                ( this.ShiftResult as ShiftResultNormal ).LoseSignNumber++;
-            }
+            periodWork.EndRcd = endRcd;
             if (endRcd != null)
             {
-                periodWork.EndRcd = endRcd;
-                ( this.ShiftResult as ShiftResultNormal ).SignNumber++;
-
                 this.ShiftResult.UsedRcdID.Add(endRcd.RcdID);
-            }
-            else
-            {
-                ( this.ShiftResult as ShiftResultNormal ).LoseSignNumber++;
             }
         }
 
@@ -487,7 +475,7 @@ namespace Brilator.KMS.Business.ProcData
             {
                 if (ProcData.ruleInfo.listBasicInfo[ 0 ].MissSignOutState == MISSSIGNOUT.EARLY)
                     endSpanMins = ProcData.ruleInfo.listBasicInfo[ 0 ].LeaveEarlyForMissSignOut;
-                else if (ProcData.ruleInfo.listBasicInfo[ 0 ].MissSignInState == MISSSIGNIN.Ignore)// 规则中未签退为忽略状态时的处理
+                else if (ProcData.ruleInfo.listBasicInfo[ 0 ].MissSignOutState == MISSSIGNOUT.Ignore)// 规则中未签退为忽略状态时的处理
                     isBeyondPowerOfRule = true;
             }
             if (isBeyondPowerOfRule)
@@ -951,6 +939,7 @@ namespace Brilator.KMS.Business.ProcData
                 }
 
                 this.buildOvertimePrd(periodOvertime, endRcd);
+                return;
             }
         }
 
