@@ -19,10 +19,12 @@ Console.CancelKeyPress += (sender, e) =>
     e.Cancel = true;
     ProcData.Cancel_ProcBrch(macString);
 };
+// the calculation calls back only when it fails
+string failure = null;
 if (ProcData.ProcBrch(long.Parse(args[1]), false, args.Length > 4 ? args[4] : "", DateTime.Parse(args[2]), DateTime.Parse(args[3]),
-    out Dictionary<long, List<RcdRet>> dicEmployeeRcdList, null, null, macString) == -1)
+    out Dictionary<long, List<RcdRet>> dicEmployeeRcdList, null, progress => failure = (string)progress[3], macString) == -1)
 {
-    Console.Error.WriteLine("the calculation did not start: " + args[0] + " is not a KMS database that can be opened");
+    Console.Error.WriteLine("the calculation did not start: " + args[0] + " is not a KMS database that can be opened, or its lock flag says a calculation is running");
     return 1;
 }
 string shown = null;
@@ -41,6 +43,11 @@ DaoManager.daoDriver.GetVersionDao(out IversionDao versionDao, DaoManager.GetExe
 while (versionDao.Get_LockStatus() != 0)
 {
     Thread.Sleep(20);
+}
+if (failure != null)
+{
+    Console.Error.WriteLine("the calculation failed: " + failure);
+    return 1;
 }
 foreach (KeyValuePair<long, List<RcdRet>> employee in dicEmployeeRcdList)
 {

@@ -67,12 +67,29 @@ namespace KMS.Business.Tests
         }
 
         [Fact]
-        public void DatabaseThatCannotBeOpenedFailsTheRun()
+        public void RunDoesNotStartOnADatabaseThatCannotBeOpenedOrIsLocked()
         {
             string missing = dbFile + ".missing";
             DaoManager.ConnectionString = "Data Source=" + missing;
             Assert.Equal(-1, ProcData.ProcBrch(1, false, "", new DateTime(2026, 11, 30), new DateTime(2026, 12, 6), out _, null, null, Mac));
             Assert.False(File.Exists(missing));
+
+            // another calculation holds the lock: it keeps it, and nothing is calculated
+            DaoManager.ConnectionString = "Data Source=" + dbFile;
+            Query("UPDATE version SET lock_status = 1");
+            Assert.Equal(-1, ProcData.ProcBrch(1, false, "", new DateTime(2026, 11, 30), new DateTime(2026, 12, 6), out _, null, null, Mac));
+            Assert.Equal(new[] { "1|0" }, Query("SELECT lock_status, (SELECT COUNT(*) FROM shift_result) FROM version"));
+        }
+
+        [Fact]
+        public void ResultsThatCannotBeStoredFailTheRunForTheCaller()
+        {
+            Query("CREATE TRIGGER full BEFORE INSERT ON shift_result BEGIN SELECT RAISE(ABORT, 'disk full'); END");
+            string message = null;
+            Assert.Equal(0, ProcData.ProcBrch(1, false, "", new DateTime(2026, 11, 30), new DateTime(2026, 12, 6),
+                out _, null, progress => message = (string)progress[3], Mac));
+            WaitForRun();
+            Assert.NotNull(message);
         }
 
         /// <summary>until the progress is gone and the run's clean-up has set the lock flag back</summary>

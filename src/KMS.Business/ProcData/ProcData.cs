@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using Brilator.KMS.Remoting.Remoting;
 using Brilator.KMS.DAO;
@@ -36,6 +37,10 @@ namespace Brilator.KMS.Business.ProcData
         public static AttRuleInfo ruleInfo;
         private static CalculateNeedInfo caculateNeedInfo;
         private static bool m_Cancel;
+        /// <summary>
+        /// 调用方的进度回调：计算失败时收到 { 人数, null, null, 错误信息 }
+        /// </summary>
+        private static OperationProgress2Message m_FuncProgress;
         #region "计算考勤"
 
         /// <summary>
@@ -83,7 +88,7 @@ namespace Brilator.KMS.Business.ProcData
             return iRet;
         }
         static List<ShiftResult> results = new List<ShiftResult>();
-        static Dictionary<string, object[]> progressDic = new Dictionary<string, object[]>();
+        static ConcurrentDictionary<string, object[]> progressDic = new ConcurrentDictionary<string, object[]>();
         /// <summary>
         /// 按部门ID计算考勤
         /// </summary>
@@ -96,13 +101,16 @@ namespace Brilator.KMS.Business.ProcData
         {
             int iRet = -1;
             dicEmployeeRcdList = new Dictionary<long, List<RcdRet>>();
-            results = new List<ShiftResult>();
             endDate = endDate.AddDays(1).AddSeconds(-1);
             if (GetDao() == -1)
                 return iRet;
+            if (_versionDao.Get_LockStatus() != 0)
+                return iRet;
+            results = new List<ShiftResult>();
+            m_FuncProgress = funcProgress;
             if (!progressDic.ContainsKey(macString))
             {
-                progressDic.Add(macString, new object[4]);
+                progressDic.TryAdd(macString, new object[4]);
             }
             caculateNeedInfo = null;
             _calDao.Cal_GetCalculateNeedInfo(brchID, employeeIDorName, beginDate, endDate, out caculateNeedInfo, onlineAdminID);
@@ -114,7 +122,6 @@ namespace Brilator.KMS.Business.ProcData
                     dicEmployeeRcdList.Add(attInfo.EmployeeID, attInfo.ListRcd);
                 }
             }
-            _versionDao.Get_LockStatus();
             using (BackgroundWorker iBW = new BackgroundWorker())
             {
                 iBW.DoWork += bw_ProcBrch;
@@ -148,7 +155,8 @@ namespace Brilator.KMS.Business.ProcData
                 ProcData.ProcEmployee(caculateNeedInfo.CalculateInfo[i], beginDate, endDate);
                 if (results.Count > MAX_CALCULATE_NUMBER)
                 {
-                    ProcData.Save2DB();
+                    if (ProcData.Save2DB() == -1)
+                        throw new InvalidOperationException("the results could not be stored");
                 }
                 progressDic[macString][0] = caculateNeedInfo.CalculateInfo.Count;
                 progressDic[macString][1] = (i + 1);
@@ -157,7 +165,8 @@ namespace Brilator.KMS.Business.ProcData
             }
             if (results.Count > 0)
             {
-                ProcData.Save2DB();
+                if (ProcData.Save2DB() == -1)
+                    throw new InvalidOperationException("the results could not be stored");
             }
             progressDic.Clear();
         }
@@ -167,10 +176,14 @@ namespace Brilator.KMS.Business.ProcData
             string macString = "";
             try
             {
+                if (e.Error != null && m_FuncProgress != null)
+                {
+                    m_FuncProgress(new object[] { caculateNeedInfo.CalculateInfo.Count, null, null, e.Error.Message });
+                }
                 try
                 {
                     macString = e.Result.ToString();
-                    progressDic.Remove(macString);
+                    progressDic.TryRemove(macString, out _);
                 }
                 catch
                 {
@@ -194,9 +207,10 @@ namespace Brilator.KMS.Business.ProcData
         }
         public static object[] GetProgressMessage(string macString, Remote_Operator remote_Operator)
         {
-            if (progressDic.ContainsKey(macString))
+            object[] progress;
+            if (progressDic.TryGetValue(macString, out progress))
             {
-                return progressDic[macString];
+                return progress;
             }
             return null;
         }
