@@ -1,5 +1,5 @@
 // Stand-in for the KMS server's remoting types: the server hands them to the calculation, which
-// only passes them on. Nothing here reads a member of them.
+// reads no member of them and calls the progress delegate only when a run fails.
 namespace Brilator.KMS.Remoting.Remoting
 {
     /// <summary>the operator who made a remote call to the KMS server</summary>
@@ -10,6 +10,6 @@ namespace Brilator.KMS.Remoting.Remoting
 
 namespace Brilator.KMS.Remoting
 {
-    /// <summary>reports a calculation's progress: count, done, text, message</summary>
+    /// <summary>reports a calculation's progress: count, done, text, message (a failed run's error)</summary>
     public delegate void OperationProgress2Message(object[] progress);
 }
