@@ -155,8 +155,7 @@ namespace Brilator.KMS.Business.ProcData
                 ProcData.ProcEmployee(caculateNeedInfo.CalculateInfo[i], beginDate, endDate);
                 if (results.Count > MAX_CALCULATE_NUMBER)
                 {
-                    if (ProcData.Save2DB() == -1)
-                        throw new InvalidOperationException("the results could not be stored");
+                    ProcData.Save2DB();
                 }
                 progressDic[macString][0] = caculateNeedInfo.CalculateInfo.Count;
                 progressDic[macString][1] = (i + 1);
@@ -165,8 +164,7 @@ namespace Brilator.KMS.Business.ProcData
             }
             if (results.Count > 0)
             {
-                if (ProcData.Save2DB() == -1)
-                    throw new InvalidOperationException("the results could not be stored");
+                ProcData.Save2DB();
             }
             progressDic.Clear();
         }
@@ -229,7 +227,7 @@ namespace Brilator.KMS.Business.ProcData
         static int Save2DB()
         {
             if (_attDao.Att_UpdateShiftResult(results) == -1)
-                return -1;
+                throw new InvalidOperationException("the results could not be stored");
             results.Clear();
             return 0;
         }
