@@ -217,7 +217,7 @@ namespace Brilator.KMS.Business.ProcData
             m_Cancel = true;
             while (m_Cancel)
             {
-                if (GetProgressMessage(macString, default(Remote_Operator)) == null)
+                if (GetProgressMessage(macString, null) == null)
                 {
                     m_Cancel = false;
                 }
