@@ -103,7 +103,7 @@ namespace Brilator.KMS.Business.ProcData
             DateTime begin = period.PeriodBegin;
             DateTime end = period.PeriodEnd;
             if (ProcData.ruleInfo.listShiftRuleInfo[0].SpanZero == SPANMIDNIGHT.NODIVIDE
-                                || end.TimeOfDay.Equals(TimeSpan.Parse("00:00:00")))
+                                || end.TimeOfDay.Equals(TimeSpan.Zero))
             {
                 period.PeriodBegin = this.CurDate.Date + period.PeriodBegin.TimeOfDay;
                 period.PeriodEnd = ( this.CurDate.Date ).AddDays(( end.Date - begin.Date ).TotalDays)

@@ -31,7 +31,7 @@ namespace Brilator.KMS.Business.ProcData
                 DateTime beginTime,endTime;
                 //不跨零点
                 if (ProcData.ruleInfo.listShiftRuleInfo[0].SpanZero != SPANMIDNIGHT.SPANMidnight ||
-                    listPeriod[iPeriod].PeriodEnd.TimeOfDay.Equals(TimeSpan.Parse("00:00:00")))//考勤规则中设置不可以跨零点，后台仍不跨零点
+                    listPeriod[iPeriod].PeriodEnd.TimeOfDay.Equals(TimeSpan.Zero))//考勤规则中设置不可以跨零点，后台仍不跨零点
                 {
                     beginTime = CurDate.Date + listPeriod[iPeriod].PeriodBegin.TimeOfDay;
                     endTime = CurDate.Date.AddDays(((TimeSpan)(listPeriod[iPeriod].PeriodEnd.Date - listPeriod[iPeriod].PeriodBegin.Date)).TotalDays) +
