@@ -586,7 +586,7 @@ namespace Brilator.KMS.Business.ProcData
                 else if ((DateTime.Compare(newList[ index_New ].NewBeginTime, ( ( PeriodResultWork ) oldList[ index_Old ] ).NewBeginTime) >= 0)
                             && ( DateTime.Compare(newList[ index_New ].NewEndTime, ( ( PeriodResultWork ) oldList[ index_Old ] ).NewEndTime) <= 0 ))
                 {
-                    newList[ index_New ].NewPrdLen = (short)0;
+                    newList[ index_New ].NewPrdLen = 0;
                     newList[ index_New ].BeginChkStatus = newList[ index_New ].EndChkStatus = 0;
                     oldList.Insert(index_Old, newList[ index_New ]);
                     index_New++;

@@ -34,7 +34,7 @@ namespace Brilator.KMS.Business.ProcData
                     listPeriod[iPeriod].PeriodEnd.TimeOfDay.Equals(TimeSpan.Zero))//考勤规则中设置不可以跨零点，后台仍不跨零点
                 {
                     beginTime = CurDate.Date + listPeriod[iPeriod].PeriodBegin.TimeOfDay;
-                    endTime = CurDate.Date.AddDays(((TimeSpan)(listPeriod[iPeriod].PeriodEnd.Date - listPeriod[iPeriod].PeriodBegin.Date)).TotalDays) +
+                    endTime = CurDate.Date.AddDays((listPeriod[iPeriod].PeriodEnd.Date - listPeriod[iPeriod].PeriodBegin.Date).TotalDays) +
                         listPeriod[iPeriod].PeriodEnd.TimeOfDay;
                 }
                 else
