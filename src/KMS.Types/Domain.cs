@@ -124,8 +124,6 @@ namespace Brilator.KMS.Domain
         Out,
         Vacation,
         Overtime,
-        PRD_PREMIT = Out,
-        PRD_VACATION = Vacation,
     }
 
     /// <summary>时段是否跨零点</summary>

@@ -73,7 +73,7 @@ namespace Brilator.KMS.Business.ProcData
             {
                 for (int i = 0; i < AttInfo.DictOut[CurDate].Count; i++)
                 {
-                    if (AttInfo.DictOut[CurDate][i].IsDayAdjust && AttInfo.DictOut[CurDate][i].PrdType == PRD_TYPE.PRD_PREMIT)
+                    if (AttInfo.DictOut[CurDate][i].IsDayAdjust && AttInfo.DictOut[CurDate][i].PrdType == PRD_TYPE.Out)
                     {
                         ((ShiftResultSignin)ShiftResult).RestPeriods.Add(AttInfo.DictOut[CurDate][i]);
                         return true;
@@ -89,7 +89,7 @@ namespace Brilator.KMS.Business.ProcData
             {
                 for (int i = 0; i < AttInfo.DictVacation[CurDate].Count; i++)
                 {
-                    if (AttInfo.DictVacation[CurDate][i].IsDayAdjust && AttInfo.DictVacation[CurDate][i].PrdType == PRD_TYPE.PRD_VACATION)
+                    if (AttInfo.DictVacation[CurDate][i].IsDayAdjust && AttInfo.DictVacation[CurDate][i].PrdType == PRD_TYPE.Vacation)
                     {
                         ((ShiftResultSignin)ShiftResult).RestPeriods.Add(AttInfo.DictVacation[CurDate][i]);
                         return true;
