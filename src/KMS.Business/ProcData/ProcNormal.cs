@@ -931,7 +931,7 @@ namespace Brilator.KMS.Business.ProcData
 
                 TimeSpan span = periodOvertime.PeriodEnd - periodOvertime.PeriodBegin;
                 if (( span.TotalMinutes >= 1440 )
-                    || (( periodOvertime.PeriodEnd - periodOvertime.PeriodBegin ).TotalMinutes <= 0))
+                    || ( span.TotalMinutes <= 0 ))
                 {
                     //当前自动加班的加班时段大于等于一天或加班时段的时长小于或等于0
                     endSpanEnd = ( endRcd.RcdTime ).AddMinutes(-1);
