@@ -108,10 +108,7 @@ namespace Brilator.KMS.Business.ProcData
                 return iRet;
             results = new List<ShiftResult>();
             m_FuncProgress = funcProgress;
-            if (!progressDic.ContainsKey(macString))
-            {
-                progressDic.TryAdd(macString, new object[4]);
-            }
+            progressDic.TryAdd(macString, new object[4]);
             caculateNeedInfo = null;
             _calDao.Cal_GetCalculateNeedInfo(brchID, employeeIDorName, beginDate, endDate, out caculateNeedInfo, onlineAdminID);
             for (int i = 0; i < caculateNeedInfo.CalculateInfo.Count; i++)
